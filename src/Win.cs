@@ -67,9 +67,9 @@ namespace os
             {
                 ManagementObjectSearcher searcher = new ManagementObjectSearcher(wmiQuery);
                 PropertyData pd;
-                foreach (ManagementObject share in searcher.Get())
+                foreach (ManagementObject managementObject in searcher.Get())
                 {
-                    pd = share.Properties[propertyName];
+                    pd = managementObject.Properties[propertyName];
                     Console.WriteLine(propertyValToString(pd));
                 }
             }
