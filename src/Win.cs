@@ -66,11 +66,9 @@ namespace os
             try
             {
                 ManagementObjectSearcher searcher = new ManagementObjectSearcher(wmiQuery);
-                PropertyData pd;
                 foreach (ManagementObject managementObject in searcher.Get())
                 {
-                    pd = managementObject.Properties[propertyName];
-                    Console.WriteLine(propertyValToString(pd));
+                    Console.WriteLine(propertyValToString(managementObject.Properties[propertyName]));
                 }
             }
             catch (Exception e)
